@@ -620,7 +620,7 @@ public class ControlActor : ControlUnit
             if (bp == GlobalParameters.BodyParts.Head && sip.InWay == GlobalParameters.InType.Inject)
                 return;
             //口服不可将道具用于躯体
-            if (bp != GlobalParameters.BodyParts.Head && sip.InWay == GlobalParameters.InType.Eat)
+            if (bp != GlobalParameters.BodyParts.Head && sip.InWay == GlobalParameters.InType.Oral)
                 return;
             // Only an injection shows the needle and the enhanced bleed at the injection point.
             if (bp != GlobalParameters.BodyParts.Head)

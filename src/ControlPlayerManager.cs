@@ -31,7 +31,7 @@ public class ControlPlayerManager : MonoBehaviour
             // becomes 50.
             if (LiverHealth >0) LiverHealth = Mathf.Min(LiverHealth +LiverHealth/4,100);
             // Low energy, 30 or less, costs muscle every day.
-            if (Energy <= 30) GameManager.Instance.Player.AddFullBodyMuscle(-0.05f);
+            if (Energy <= 30) GameManager.Instance.Player.AddFullBodyMuscle(-0.05f, 1);
         }
     }
     /// <summary>
@@ -59,10 +59,7 @@ public class ControlPlayerManager : MonoBehaviour
     public float RightLeg2Muscle { get => _RightLeg2Muscle; set => _RightLeg2Muscle = value; }
     public float BodyFat { get => _BodyFat; set { _BodyFat = Mathf.Min(Mathf.Max(0, value), 100); UIManager.Instance.FatSlider.value = _BodyFat/100; UIManager.Instance.FatText.text = _BodyFat.ToString()+"%";} }//[0,100]
     public int Intelligence { get => _Intelligence; set { _Intelligence = Mathf.Min(Mathf.Max(0, value), 200); UIManager.Instance.IntSlider.value = _Intelligence/200f; UIManager.Instance.IntText.text = _Intelligence.ToString()+"/200"; } }//[0,200]
-    /// <summary>
-    /// The slider divides by 200 although Energy is capped at 100, so a full bar shows as half.
-    /// </summary>
-    public int Energy { get => _Energy; set { _Energy = Mathf.Min(Mathf.Max(0, value), 100); UIManager.Instance.EnergySlider.value = _Energy / 200f; UIManager.Instance.EnergyText.text = _Energy.ToString()+"/100"; UIManager.Instance.EnergyImage.color= _Energy <= 30?Color.red:Color.green; } }//[0,100]
+    public int Energy { get => _Energy; set { _Energy = Mathf.Min(Mathf.Max(0, value), 100); UIManager.Instance.EnergySlider.value = _Energy / 100f; UIManager.Instance.EnergyText.text = _Energy.ToString()+"/100"; UIManager.Instance.EnergyImage.color= _Energy <= 30?Color.red:Color.green; } }//[0,100]
     public int CurEnemyIndex { get => _CurEnemyIndex; set => _CurEnemyIndex = value; }
 
     private int _PreDaysLeft;

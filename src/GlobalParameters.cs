@@ -76,6 +76,8 @@ public static class GlobalParameters
     {
         M1, M2, M3
     }
+    // Only named by the equipment lists of GameManager and ControlActor; no kind is defined yet.
+    public enum EquipType { }
     public static Dictionary<ActionType, string> ActionTypeCN = new Dictionary<ActionType, string>() {
         { ActionType.M1,"前展肱二头肌"},
         { ActionType.M2,"蟹式展示"},

@@ -133,6 +133,9 @@ namespace GarsaLin.GridInventorySystem
 
         public void LoadAllItemPrefabs(GridInventoryLibrary library = null)
         {
+            if (library == null) library = this;
+            // AddItemPrefab skips prefabs whose id the library already holds.
+            foreach (GridInventoryItem item in Resources.LoadAll<GridInventoryItem>("")) library.AddItemPrefab(item);
         }
     }
 }

@@ -4,7 +4,6 @@ namespace GarsaLin.GridInventorySystem
     using UnityEngine.Events;
     using System.Collections;
     using System.Collections.Generic;
-    using GarsaLinUtilities;
 
 
     /// <summary>
