@@ -5,9 +5,14 @@ using UnityEngine;
 
 public static class Program
 {
-    public static void Main()
+    // An optional number seeds the engine's random numbers, so a session can be replayed.
+    public static void Main(string[] args)
     {
         Console.OutputEncoding = Encoding.UTF8;
+        if (args.Length > 0 && int.TryParse(args[0], out int seed))
+        {
+            UnityEngine.Random.InitState(seed);
+        }
         GameScene.Build();
         var session = new Session(Console.Out);
         session.Start();

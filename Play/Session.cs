@@ -8,6 +8,7 @@ using System.Text;
 using GarsaLin.GridInventorySystem;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static GlobalParameters;
 
@@ -106,6 +107,14 @@ public class Session
         {
             return "no active, interactable button " + name;
         }
+        // A button under another graphic (the end panel, a mask) can't be pressed.
+        var rt = (RectTransform)button.transform;
+        var hits = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = rt.position + rt.rotation * Vector3.Scale(rt.rect.center, rt.lossyScale) }, hits);
+        if (hits.Count > 0 && !Within(hits[0].gameObject.transform, button.transform))
+        {
+            return name + " is covered by " + hits[0].gameObject.name;
+        }
         button.onClick.Invoke();
         Frames(6);
         return null;
@@ -128,6 +137,10 @@ public class Session
         {
             return "not a shop cell: " + from;
         }
+        if (GridInventory.GetItemOnCoordinates(Shop, c) == null)
+        {
+            return "no item at " + from;
+        }
         Vector2 start = CellScreenPoint(c.x, c.y);
         Vector2 end;
         if (TryCell(target, out Vector2Int t))
@@ -137,6 +150,10 @@ public class Session
         else if (!TryPartScreenPoint(target, out end))
         {
             return "not a cell or body part: " + target + " (Head, Chest, LeftArm1 ... RightLeg2, Body)";
+        }
+        else if (end.x < 0 || end.y < 0 || end.x > Screen.width || end.y > Screen.height)
+        {
+            return target + " is off screen in this view";
         }
         Input.SetMousePosition(start);
         Frames(1);
@@ -226,6 +243,18 @@ public class Session
         return null;
     }
 
+    static bool Within(Transform t, Transform ancestor)
+    {
+        for (; t != null; t = t.parent)
+        {
+            if (t == ancestor)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
     static bool TryCell(string s, out Vector2Int cell)
     {
         cell = default;
@@ -238,11 +267,13 @@ public class Session
         return false;
     }
 
+    // Float texts come and go within a second, so they are reported in the frame they show.
     void Frames(int n)
     {
         for (int i = 0; i < n && !Ended; i++)
         {
             Host.Frame(Dt);
+            ReportTexts(true);
         }
     }
 
@@ -268,9 +299,25 @@ public class Session
             Color c = GameScene.EndImage.color;
             State("EndImage", c.a >= 0.999f && c.r + c.g + c.b < 0.001f ? "black" : "fading (alpha " + c.a.ToString("0.0", CultureInfo.InvariantCulture) + ")");
         }
+        if (GameScene.Aim != null && GameScene.Aim.gameObject.activeInHierarchy)
+        {
+            // The contest's controls: the aim arrow (0 at the bar's left end, 1 at its right) and the pose selector.
+            float x = GameScene.Aim.transform.Find("Arrow").localPosition.x / ((RectTransform)GameScene.Aim.transform).rect.width;
+            State("aim", GameScene.Aim.IsMove ? "moving" : F("stopped at {0:0.00} (points x{1:0.#})", x, GameScene.Aim.GetDifferent()));
+            State("pose selector", GameScene.Poses.IsRandom ? "cycling" : ((ActionType)GameScene.Poses.CurIndex).ToString());
+        }
         State("shop", GridText(), true);
-        State("actors", string.Join(", ", UnityEngine.Object.FindObjectsByType<ControlActor>(FindObjectsSortMode.None)
-            .Select(a => a.CurHeroType + (a.IsPlayer ? " (player" : " (rival") + (a.IsDead ? ", dead)" : ")"))));
+        State("actors", string.Join(", ", UnityEngine.Object.FindObjectsByType<ControlActor>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+            .Select(a => a.CurHeroType + (a.IsPlayer ? " (player" : " (rival") + (a.gameObject.activeInHierarchy ? "" : ", hidden") + (a.IsDead ? ", dead)" : ")"))));
+        // Pooled effects that are out (the float texts show as texts).
+        State("effects", string.Join(", ", UnityEngine.Object.FindObjectsByType<AutoRecover>(FindObjectsSortMode.None)
+            .Where(a => a.GetComponent<TMP_Text>() == null).Select(a => a.name.Replace("(Clone)", "") + " at " + Nearest(a.transform.position))
+            .Concat(UnityEngine.Object.FindObjectsByType<ControlBuff>(FindObjectsSortMode.None).Select(b => "buff " + b.CurBuff + " on " + Nearest(b.transform.position)))
+            .DefaultIfEmpty("none")));
+        if (ui != null)
+        {
+            State("ShopBG", F("x {0:0.#}", ui.ShopBG.position.x));
+        }
         Camera cam = Camera.main;
         if (cam != null)
         {
@@ -287,13 +334,16 @@ public class Session
         }
     }
 
-    void ReportTexts()
+    void ReportTexts(bool floatsOnly = false)
     {
         foreach (TMP_Text t in _Texts.Keys.Where(k => k == null).ToList())
         {
             _Texts.Remove(t);
         }
-        foreach (TMP_Text t in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+        IEnumerable<TMP_Text> texts = floatsOnly
+            ? _Texts.Keys.Where(k => k is TextMeshPro).Concat(UnityEngine.Object.FindObjectsByType<TextMeshPro>(FindObjectsSortMode.None)).Distinct().ToList()
+            : UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+        foreach (TMP_Text t in texts)
         {
             // Item amounts are part of the grid's report.
             bool shown = t.gameObject.activeInHierarchy && t.GetComponentInParent<GridInventoryItem>(true) == null;
@@ -303,11 +353,17 @@ public class Session
                 continue;
             }
             string text = t.text ?? "";
-            if (_Texts.TryGetValue(t, out string last) && last == text)
+            bool known = _Texts.TryGetValue(t, out string last);
+            if (known && last == text)
             {
                 continue;
             }
             _Texts[t] = text;
+            // A text that comes into view blank says nothing; one that goes blank does.
+            if (!known && text.Length == 0 && t != (UIManager.Instance != null ? UIManager.Instance.SelectedOrganText : null))
+            {
+                continue;
+            }
             string name = t.name.Replace("(Clone)", "");
             if (t is TextMeshPro)
             {

@@ -531,7 +531,7 @@ public class ControlActor : ControlUnit
             if (_CurBuffs[i].CurBuff == bname)
             {
                 if (time > 0)
-                    _CurBuffs[i].LastTime += time;
+                    _CurBuffs[i].Timer += time;
                 return null;
             }
         }
@@ -583,7 +583,8 @@ public class ControlActor : ControlUnit
     }
     public virtual void RemoveAllBuff()
     {
-        for (int i = 0; i < _CurBuffs.Count; i++)
+        // Backwards, since DisableBuff takes each buff out of the list.
+        for (int i = _CurBuffs.Count - 1; i >= 0; i--)
         {
             _CurBuffs[i].DisableBuff();
         }

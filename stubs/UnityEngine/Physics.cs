@@ -175,10 +175,11 @@ namespace UnityEngine
             {
                 return;
             }
+            // Disabled scripts get the message too, as in Unity.
             foreach (MonoBehaviour mb in self.gameObject.GetComponents<MonoBehaviour>())
             {
                 MethodInfo m = FindTriggerMethod(mb.GetType());
-                if (m != null && mb.enabled)
+                if (m != null)
                 {
                     m.Invoke(mb, new object[] { other });
                 }
@@ -293,8 +294,8 @@ namespace UnityEngine
         public float radius { get => _Radius; set => _Radius = value; }
         public bool isGrounded => _IsGrounded;
 
-        // The controller is a box of radius*2 x height x radius*2 around its position; it moves along x, z
-        // and y in turn and stops at the face of any box it would enter.
+        // The controller is a box of radius*2 x height x radius*2 around its position; it sweeps along x, z
+        // and y in turn and stops at the face of the first box in its way.
         public CollisionFlags Move(Vector3 motion)
         {
             var boxes = new List<(Vector3 min, Vector3 max)>();
@@ -311,32 +312,51 @@ namespace UnityEngine
             CollisionFlags flags = CollisionFlags.None;
             foreach (int axis in new[] { 0, 2, 1 })
             {
-                if (motion[axis] == 0f)
+                float d = motion[axis], allowed = d;
+                if (d == 0f)
                 {
                     continue;
                 }
-                p[axis] += motion[axis];
                 foreach (var (min, max) in boxes)
                 {
-                    if (!Inside(p - half, p + half, min, max))
+                    if (!Across(p - half, p + half, min, max, axis))
                     {
                         continue;
                     }
-                    p[axis] = motion[axis] > 0f ? min[axis] - half[axis] : max[axis] + half[axis];
-                    flags |= axis != 1 ? CollisionFlags.Sides : motion[axis] > 0f ? CollisionFlags.Above : CollisionFlags.Below;
+                    // Only boxes ahead count; one the controller already stands in does not hold it.
+                    if (d > 0f && min[axis] >= p[axis] + half[axis] - Eps)
+                    {
+                        allowed = MathF.Max(0f, MathF.Min(allowed, min[axis] - p[axis] - half[axis]));
+                    }
+                    else if (d < 0f && max[axis] <= p[axis] - half[axis] + Eps)
+                    {
+                        allowed = MathF.Min(0f, MathF.Max(allowed, max[axis] - p[axis] + half[axis]));
+                    }
                 }
+                if (allowed != d)
+                {
+                    flags |= axis != 1 ? CollisionFlags.Sides : d > 0f ? CollisionFlags.Above : CollisionFlags.Below;
+                }
+                p[axis] += allowed;
             }
             transform.position = p;
             _IsGrounded = (flags & CollisionFlags.Below) != 0;
             return flags;
         }
 
-        // A small margin keeps a controller resting on a face from counting as inside that box.
-        private static bool Inside(Vector3 amin, Vector3 amax, Vector3 bmin, Vector3 bmax)
+        private const float Eps = 1e-4f;
+
+        // Overlap on the two axes other than the one moved along; a margin keeps touching faces apart.
+        private static bool Across(Vector3 amin, Vector3 amax, Vector3 bmin, Vector3 bmax, int axis)
         {
-            const float eps = 1e-4f;
-            return amin.x < bmax.x - eps && amax.x > bmin.x + eps && amin.y < bmax.y - eps && amax.y > bmin.y + eps
-                && amin.z < bmax.z - eps && amax.z > bmin.z + eps;
+            for (int i = 0; i < 3; i++)
+            {
+                if (i != axis && (amin[i] >= bmax[i] - Eps || amax[i] <= bmin[i] + Eps))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
     }
 }

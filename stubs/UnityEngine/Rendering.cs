@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: Camera, Canvas, CanvasRenderer, Sprite, Renderer, SpriteRenderer, Material, Animator, ParticleSystem, AudioClip, AudioSource.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -93,7 +94,8 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private bool _Enabled = true;
-        private Material _Material;
+        // Not copied by Instantiate: a clone makes its own on first read.
+        [NonSerialized] private Material _Material;
 
         public bool enabled { get => _Enabled; set => _Enabled = value; }
 
@@ -149,7 +151,7 @@ namespace UnityEngine
         [SerializeField] private float _Duration = 5f;
         [SerializeField] private MinMaxCurve _StartSpeed = 5f;
         [SerializeField] private MinMaxCurve _RateOverTime = 10f;
-        private bool _IsPlaying;
+        [NonSerialized] private bool _IsPlaying;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
@@ -207,7 +209,7 @@ namespace UnityEngine
         [SerializeField] private AudioClip _Clip;
         [SerializeField] private float _Volume = 1f;
         [SerializeField] private bool _Loop;
-        private bool _IsPlaying;
+        [NonSerialized] private bool _IsPlaying;
 
         public AudioClip clip { get => _Clip; set => _Clip = value; }
         public float volume { get => _Volume; set => _Volume = Mathf.Clamp01(value); }

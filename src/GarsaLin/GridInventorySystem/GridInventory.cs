@@ -619,7 +619,7 @@ namespace GarsaLin.GridInventorySystem
                         }
                     }
                 }
-                else
+                else if (UIManager.Instance != null) // the aim text is the game's; a scene without it (the package's demos) has none
                 {
                     // refresh indicator -world
                     Vector2 touchPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
@@ -757,10 +757,8 @@ namespace GarsaLin.GridInventorySystem
                 // container at its original rotation and snaps back to its stored position.
                 if (!isItemToItemOperation && !equipmentCompleted) // Try to use it on a body part
                 {
-                    // refresh indicator -world
-                    Vector2 touchPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                    float radius = 0.1f;
-                    Collider2D hit = Physics2D.OverlapCircle(touchPos, radius);
+                    // refresh indicator -world (none in a scene without the game's UIManager)
+                    Collider2D hit = UIManager.Instance != null ? Physics2D.OverlapCircle(Camera.main.ScreenToWorldPoint(Input.mousePosition), 0.1f) : null;
                     if(hit != null)
                     {
                         if(GlobalParameters.BodyPartsNodes.ContainsKey(hit.gameObject.name))
@@ -810,7 +808,7 @@ namespace GarsaLin.GridInventorySystem
                     _draggedItem.rectTransform.SetParent(_container); // return item to inventory's container
                     _draggedItem.Rotate(_originalRotation);
                     _draggedItem.Move();
-                    UIManager.Instance.SelectedPart = GlobalParameters.BodyParts.Belly;
+                    if (UIManager.Instance != null) { UIManager.Instance.SelectedPart = GlobalParameters.BodyParts.Belly; }
                 }
                 // The cell tints are always restored on release, whatever the outcome.
                 ClearDragChangedCells(); // reset changed cells colors (red or green)
@@ -1793,6 +1791,7 @@ namespace GarsaLin.GridInventorySystem
                         if (itemPrefab != null)
                         {
                             GridInventoryItem item = Instantiate(itemPrefab, _canvas.transform);
+                            item.SetAmount(obj.Key.amount);
                             if (!Add(this, item, obj.Key.x, obj.Key.y, true, obj.Key.rotated ? GridInventoryItem.Rotation.Rotated : GridInventoryItem.Rotation.Normal))
                             {
                                 Destroy(item.gameObject);
