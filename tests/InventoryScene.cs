@@ -2,20 +2,22 @@ using System.Collections.Generic;
 using GarsaLin.GridInventorySystem;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The smallest scene the grid inventory package runs in: a screen-sized canvas, an EventSystem,
+/// The game's scene as the program builds it (GameScene.Build: canvas, EventSystem, camera,
+/// UIManager, the amount selector, the player...), joined by the package's parts a test needs:
 /// one inventory of 50 px cells whose top-left corner is at screen (100, 900), an equipment slot
-/// at (800, 600) taking "Helmet" items, the item options panel, the amount selector and a library
-/// under Resources. Built inactive, so a test can set fields before Start activates it.
+/// at SlotPoint taking "Helmet" items, the item options panel, and a library under Resources.
+/// Those parts are built inactive, so a test can set fields before Start activates them.
 /// </summary>
 public sealed class InventoryScene
 {
     public const float Cell = 50f, Left = 100f, Top = 900f;
 
-    public readonly GameObject Canvas;
+    /// <summary>The slot's centre: off the grid, the selector and the actors' colliders.</summary>
+    public static readonly Vector3 SlotPoint = new Vector3(1100f, 250f, 0f);
+
     public readonly GridInventory Inventory;
     public readonly GridInventoryEquipmentSlot Slot;
     public readonly GridInventoryItemOptions Options;
@@ -23,7 +25,7 @@ public sealed class InventoryScene
     public readonly GridInventoryLibrary Library;
     // Box 1x1 (stack 5), Bar 2x1, Helmet 1x1 tagged Helmet and Armor.
     public readonly GridInventoryItem Box, Bar, Helmet;
-    readonly List<GameObject> _Roots = new List<GameObject>();
+    readonly List<GameObject> _Parts = new List<GameObject>();
 
     public InventoryScene(int columns = 6, int slots = 24)
     {
@@ -34,12 +36,12 @@ public sealed class InventoryScene
         GameScene.Set(Library, "_itemPrefabs", new List<GridInventoryItem> { Box, Bar, Helmet });
         Host.RegisterResource("GridInventoryLibrary", Library);
 
-        Root("EventSystem").AddComponent<EventSystem>();
-        Canvas = Root("Canvas", true);
-        var rt = (RectTransform)Canvas.transform;
-        rt.anchoredPosition = new Vector2(Screen.width / 2f, Screen.height / 2f);
-        rt.sizeDelta = new Vector2(Screen.width, Screen.height);
-        Canvas.AddComponent<Canvas>();
+        GameScene.Build();
+        Selector = GameScene.AmountSelector.GetComponentInParent<GridInventoryAmountSelector>();
+        // The parts go on a panel over the game's canvas, last so the pointer finds them first.
+        RectTransform rt = Ui("Package", UIManager.Instance.UICanvasTrans, 0f, 0f, 0f, 0f, Vector2.zero);
+        rt.anchorMax = Vector2.one;
+        Part(rt.gameObject);
 
         RectTransform grid = Ui("Inventory", rt, Left, Top, columns * Cell, Mathf.CeilToInt((float)slots / columns) * Cell, new Vector2(0f, 1f));
         Inventory = grid.gameObject.AddComponent<GridInventory>();
@@ -49,7 +51,7 @@ public sealed class InventoryScene
         GameScene.Set(Inventory, "_cellSize", Cell);
         GameScene.Set(Inventory, "_anchor", GridInventory.Anchor.Left);
 
-        RectTransform slot = Ui("Slot", rt, 800f, 600f, 100f, 100f, new Vector2(0.5f, 0.5f));
+        RectTransform slot = Ui("Slot", rt, SlotPoint.x, SlotPoint.y, 100f, 100f, new Vector2(0.5f, 0.5f));
         RectTransform center = Ui("Center", slot, 50f, 50f, 0f, 0f, new Vector2(0.5f, 0.5f));
         Image highlight = Ui("Highlight", slot, 50f, 50f, 100f, 100f, new Vector2(0.5f, 0.5f)).gameObject.AddComponent<Image>();
         Slot = slot.gameObject.AddComponent<GridInventoryEquipmentSlot>();
@@ -63,36 +65,23 @@ public sealed class InventoryScene
         Options = options.gameObject.AddComponent<GridInventoryItemOptions>();
         GameScene.Set(Options, "_container", panel);
         GameScene.Set(Options, "_buttonTemplate", Button("Template", panel, 80f, -20f));
-
-        RectTransform selector = Ui("Selector", rt, 0f, 0f, 0f, 0f, Vector2.zero);
-        RectTransform box = Ui("SelectorPanel", selector, 960f, 540f, 400f, 200f, new Vector2(0.5f, 0.5f));
-        box.gameObject.AddComponent<Image>();
-        Selector = selector.gameObject.AddComponent<GridInventoryAmountSelector>();
-        GameScene.Set(Selector, "_container", box);
-        GameScene.Set(Selector, "_titleText", Text("Title", box));
-        GameScene.Set(Selector, "_amountText", Text("Amount", box));
-        GameScene.Set(Selector, "_slider", Ui("Slider", box, 200f, 100f, 300f, 20f, new Vector2(0.5f, 0.5f)).gameObject.AddComponent<Slider>());
-        foreach (string name in new[] { "Add", "Reduce", "Confirm", "Cancel" })
-        {
-            GameScene.Set(Selector, "_button" + name, Button(name, box, 0f, 0f));
-        }
     }
 
     /// <summary>The screen point at the middle of cell (x, y).</summary>
     public static Vector3 CellPoint(float x, float y) => new Vector3(Left + (x + 0.5f) * Cell, Top - (y + 0.5f) * Cell, 0f);
 
-    /// <summary>Activates the scene as a scene load does and runs its first frame.</summary>
+    /// <summary>Activates the added parts and runs the scene's first frame.</summary>
     public void Start()
     {
-        foreach (GameObject root in _Roots)
+        foreach (GameObject part in _Parts)
         {
-            root.SetActive(true);
+            part.SetActive(true);
         }
         Host.Frame();
     }
 
     /// <summary>Adds a component on a new scene root, before Start wakes it.</summary>
-    public T Add<T>(string name) where T : Component => Root(name).AddComponent<T>();
+    public T Add<T>(string name) where T : Component => Part(new GameObject(name)).AddComponent<T>();
 
     /// <summary>An item prefab: root anchored at its top-left corner, child 0 the image, then its amount text.</summary>
     public static GridInventoryItem Prefab(string id, int w, int h, int maxStack, params string[] tags)
@@ -160,11 +149,10 @@ public sealed class InventoryScene
         throw new KeyNotFoundException(name);
     }
 
-    GameObject Root(string name, bool rect = false)
+    GameObject Part(GameObject go)
     {
-        GameObject go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         go.SetActive(false);
-        _Roots.Add(go);
+        _Parts.Add(go);
         return go;
     }
 

@@ -619,7 +619,7 @@ namespace GarsaLin.GridInventorySystem
                         }
                     }
                 }
-                else if (UIManager.Instance != null) // the aim text is the game's; a scene without it (the package's demos) has none
+                else
                 {
                     // refresh indicator -world
                     Vector2 touchPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
@@ -757,8 +757,10 @@ namespace GarsaLin.GridInventorySystem
                 // container at its original rotation and snaps back to its stored position.
                 if (!isItemToItemOperation && !equipmentCompleted) // Try to use it on a body part
                 {
-                    // refresh indicator -world (none in a scene without the game's UIManager)
-                    Collider2D hit = UIManager.Instance != null ? Physics2D.OverlapCircle(Camera.main.ScreenToWorldPoint(Input.mousePosition), 0.1f) : null;
+                    // refresh indicator -world
+                    Vector2 touchPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                    float radius = 0.1f;
+                    Collider2D hit = Physics2D.OverlapCircle(touchPos, radius);
                     if(hit != null)
                     {
                         if(GlobalParameters.BodyPartsNodes.ContainsKey(hit.gameObject.name))
@@ -808,7 +810,7 @@ namespace GarsaLin.GridInventorySystem
                     _draggedItem.rectTransform.SetParent(_container); // return item to inventory's container
                     _draggedItem.Rotate(_originalRotation);
                     _draggedItem.Move();
-                    if (UIManager.Instance != null) { UIManager.Instance.SelectedPart = GlobalParameters.BodyParts.Belly; }
+                    UIManager.Instance.SelectedPart = GlobalParameters.BodyParts.Belly;
                 }
                 // The cell tints are always restored on release, whatever the outcome.
                 ClearDragChangedCells(); // reset changed cells colors (red or green)

@@ -161,7 +161,7 @@ namespace GarsaLin.GridInventorySystem
                 // Named after its label, so the button can be told apart in the hierarchy.
                 button.name = option.Value.name;
                 button.gameObject.SetActive(true);
-                button.GetComponentInChildren<TextMeshProUGUI>().text = option.Value.name;
+                button.GetComponentInChildren<TextMeshProUGUI>(true).text = option.Value.name;
                 // Each button sits one template height below the one before.
                 button.GetComponent<RectTransform>().anchoredPosition = template.anchoredPosition + new Vector2(0.0f, -_buttons.Count * template.sizeDelta.y);
                 int id = option.Key;
