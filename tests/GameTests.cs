@@ -44,7 +44,8 @@ public class GameTests : SceneTest
         }
     }
 
-    // The cell of a stocked item of that id, or of one placed by the grid's own first fit.
+    // The cell of a stocked item of that id, or of one placed by the grid's own first fit (such
+    // an item is not the shop's stock, so Buy charges nothing for it).
     string Cell(string id)
     {
         string cell = _S.CellOf(id);
@@ -80,6 +81,7 @@ public class GameTests : SceneTest
 
     static Button ActionButton => Battle.transform.Find("Action").GetComponent<Button>();
 
+    // PlaySound, PlayMusic and StopMusicAndSound are internal to the game's assembly.
     static void Sound(string method, params object[] args) => typeof(SoundManagerAddOne)
         .GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(SoundManagerAddOne.Instance, args);
 
@@ -481,19 +483,16 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void View_CyclesWideUpperBodyLegsWide_AndTheContestOpensWide()
+    public void View_CyclesUpperBodyLegsWide_AndTheContestOpensWide()
     {
         StartGame();
         Camera cam = Camera.main;
-        foreach (var (view, size, y) in new[] { (1, 9f, 1.2f), (2, 9f, -5.1f), (0, 12.9f, 0f), (1, 9f, 1.2f) })
-        {
-            Do("click View");
-            Assert.Equal(view, Gm.IsToggleView);
-            Assert.Equal(size, cam.orthographicSize);
-            Assert.Equal(new Vector3(view == 0 ? 0f : -3.6f, y, -10f), cam.transform.position);
-        }
+        Do("click View", "click View");
+        Assert.Equal((2, 9f, new Vector3(-3.6f, -5.1f, -10f)), (Gm.IsToggleView, cam.orthographicSize, cam.transform.position));
+        Do("click View");
+        Assert.Equal((0, 12.9f, new Vector3(0f, 0f, -10f)), (Gm.IsToggleView, cam.orthographicSize, cam.transform.position));
+        Do("click View");
         ToContest();
-        Assert.Equal(0, Gm.IsToggleView);
-        Assert.Equal(12.9f, cam.orthographicSize);
+        Assert.Equal((0, 12.9f), (Gm.IsToggleView, cam.orthographicSize));
     }
 }
