@@ -5,7 +5,8 @@ using UnityEngine;
 
 public static class Program
 {
-    // An optional number seeds the engine's random numbers, so a session can be replayed.
+    // An optional number seeds the engine's Random. GlobalParameters.GetRandomNumberNoRepeat makes its own
+    // unseeded System.Random, so the parts ControlActor.AddFullBodyMuscle picks still vary from run to run.
     public static void Main(string[] args)
     {
         Console.OutputEncoding = Encoding.UTF8;

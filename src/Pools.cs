@@ -85,11 +85,12 @@ public class Pools : MonoBehaviour
         // Local values are kept, so a scale under a scaled parent doesn't grow with each reuse.
         go.transform.SetParent(transform, false);
         string prefabName = go.name.Replace("(Clone)", "");
-        if (!_Unused.ContainsKey(prefabName))
+        if (!_Unused.TryGetValue(prefabName, out List<PoolTimeObject> unused))
         {
-            _Unused.Add(prefabName, new List<PoolTimeObject>());
+            unused = new List<PoolTimeObject>();
+            _Unused.Add(prefabName, unused);
         }
-        _Unused[prefabName].Add(new PoolTimeObject { instance = go, time = Time.time });
+        unused.Add(new PoolTimeObject { instance = go, time = Time.time });
     }
 
     /// <summary>

@@ -97,6 +97,8 @@ public class GameTests : SceneTest
         Assert.Equal(new[] { "3000", "60BPM", "100%", "45%", "90/200", "50/100" },
             new[] { Ui.GoldText.text, Ui.HeartText.text, Ui.LiverText.text, Ui.FatText.text, Ui.IntText.text, Ui.EnergyText.text });
         Assert.Contains(">3<", Ui.TimeText.text);
+        // Energy 50 of 100 stands at half the bar; intelligence 90 of 200 below half.
+        Assert.Equal((0.5f, 0.45f), (Ui.EnergySlider.value, Ui.IntSlider.value));
         Assert.InRange(Shop.items.Values.Count(i => i != null), 1, 9);
         Assert.Equal(HeroType.AN, Player.CurHeroType);
         Assert.True(Player.IsPlayer && Player.gameObject.activeInHierarchy);

@@ -51,13 +51,13 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             return new Tweener(target, duration, relative =>
             {
                 Vector3 from = target.position;
                 Vector3 to = relative ? from + endValue : endValue;
-                return t => target.position = Snap(from + (to - from) * t, snapping);
+                return t => target.position = from + (to - from) * t;
             });
         }
 
@@ -104,11 +104,6 @@ namespace DG.Tweening
                 Color to = relative ? from + endValue : endValue;
                 return t => target.color = from + (to - from) * t;
             });
-        }
-
-        private static Vector3 Snap(Vector3 v, bool snapping)
-        {
-            return snapping ? new Vector3(MathF.Round(v.x), MathF.Round(v.y), MathF.Round(v.z)) : v;
         }
     }
 }

@@ -11,11 +11,7 @@ namespace DG.Tweening
     {
         Linear,
         InSine,
-        OutSine,
-        InOutSine,
-        InQuad,
         OutQuad,
-        InExpo,
         OutExpo
     }
 
@@ -78,10 +74,6 @@ namespace DG.Tweening
             {
                 case Ease.Linear: return t;
                 case Ease.InSine: return 1f - MathF.Cos(t * MathF.PI / 2f);
-                case Ease.OutSine: return MathF.Sin(t * MathF.PI / 2f);
-                case Ease.InOutSine: return (1f - MathF.Cos(t * MathF.PI)) / 2f;
-                case Ease.InQuad: return t * t;
-                case Ease.InExpo: return t <= 0f ? 0f : MathF.Pow(2f, 10f * (t - 1f));
                 case Ease.OutExpo: return t >= 1f ? 1f : 1f - MathF.Pow(2f, -10f * t);
                 default: return t * (2f - t);
             }
@@ -172,21 +164,18 @@ namespace DG.Tweening
 
         private void Update()
         {
-            // Tweens made by callbacks during this pass wait for the next update.
-            int n = _Tweens.Count;
-            var done = new List<Tween>();
+            // Tweens made by callbacks during this pass wait for the next update. The running ones
+            // are packed to the front in place, in order, and the ended ones cut out in one go.
+            int n = _Tweens.Count, kept = 0;
             for (int i = 0; i < n; i++)
             {
                 Tween t = _Tweens[i];
-                if (t._InSequence || t.Step(Time.deltaTime))
+                if (!t._InSequence && !t.Step(Time.deltaTime))
                 {
-                    done.Add(t);
+                    _Tweens[kept++] = t;
                 }
             }
-            foreach (Tween t in done)
-            {
-                _Tweens.Remove(t);
-            }
+            _Tweens.RemoveRange(kept, n - kept);
         }
     }
 }

@@ -30,10 +30,8 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag) => _GameObject.CompareTag(tag);
         public T GetComponent<T>() => _GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _GameObject.GetComponent(type);
-        public T[] GetComponents<T>() => _GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => _GameObject.GetComponentInParent<T>(includeInactive);
@@ -84,7 +82,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> _Routines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
-
         {
             if (routine == null)
             {
@@ -102,25 +99,6 @@ namespace UnityEngine
             Host.s_Coroutines.Add(co);
             co.Step();
             return co;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in _Routines.ToArray())
-            {
-                if (co._Routine == routine)
-                {
-                    co.Stop();
-                }
-            }
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine._Owner == this)
-            {
-                routine.Stop();
-            }
         }
 
         // Stops only the coroutines started by that name (StartCoroutine(string), which nothing here

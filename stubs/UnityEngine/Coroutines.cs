@@ -28,7 +28,7 @@ namespace UnityEngine
         enum Wait { Frame, Seconds, EndOfFrame, Other }
 
         internal readonly MonoBehaviour _Owner;
-        internal readonly IEnumerator _Routine;
+        readonly IEnumerator _Routine;
         internal bool _Done, _Stopped;
         Wait _Wait;
         double _Until;

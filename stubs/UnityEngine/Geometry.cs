@@ -62,7 +62,6 @@ namespace UnityEngine
 
         public Vector3 center { get => _Center; set => _Center = value; }
         public Vector3 size { get => _Extents * 2f; set => _Extents = value * 0.5f; }
-        public Vector3 extents { get => _Extents; set => _Extents = value; }
         public Vector3 min => _Center - _Extents;
         public Vector3 max => _Center + _Extents;
 
@@ -71,15 +70,6 @@ namespace UnityEngine
             Vector3 lo = min;
             Vector3 hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds other)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            Vector3 olo = other.min;
-            Vector3 ohi = other.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
 
         public static bool operator ==(Bounds a, Bounds b) => a._Center == b._Center && a._Extents == b._Extents;

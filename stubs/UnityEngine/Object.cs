@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -20,7 +20,6 @@ namespace UnityEngine
         internal bool _DestroyQueued;
 
         public virtual string name { get => _Name; set => _Name = value; }
-        public int GetInstanceID() => _Id;
         public override int GetHashCode() => _Id;
         public override bool Equals(object other) => other is Object o ? this == o : other is null && _Destroyed;
         public override string ToString() => name + " (" + GetType().FullName + ")";

@@ -123,12 +123,13 @@ namespace UnityEngine
                 body.Step(dt);
             }
 
-            var live = new List<Collider2D>();
+            // Each collider's box and body are found once per step, not once per pair.
+            var live = new List<(Collider2D Collider, Bounds Box, Rigidbody2D Body)>();
             foreach (Collider2D c in Object.FindObjectsByType<Collider2D>(FindObjectsSortMode.None))
             {
                 if (c.IsLive)
                 {
-                    live.Add(c);
+                    live.Add((c, c.bounds, c.GetComponentInParent<Rigidbody2D>()));
                 }
             }
             var touching = new HashSet<(Collider2D, Collider2D)>();
@@ -137,13 +138,13 @@ namespace UnityEngine
             {
                 for (int j = i + 1; j < live.Count; j++)
                 {
-                    Collider2D a = live[i], b = live[j];
+                    var (a, boxA, ra) = live[i];
+                    var (b, boxB, rb) = live[j];
                     if (a.gameObject == b.gameObject || !(a.isTrigger || b.isTrigger))
                     {
                         continue;
                     }
-                    Rigidbody2D ra = a.GetComponentInParent<Rigidbody2D>(), rb = b.GetComponentInParent<Rigidbody2D>();
-                    if ((ra == null && rb == null) || (ra != null && ra == rb) || !Overlap2D(a.bounds, b.bounds))
+                    if ((ra == null && rb == null) || (ra != null && ra == rb) || !Overlap2D(boxA, boxB))
                     {
                         continue;
                     }
@@ -179,9 +180,18 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in self.gameObject.GetComponents<MonoBehaviour>())
             {
                 MethodInfo m = FindTriggerMethod(mb.GetType());
-                if (m != null)
+                if (m == null)
                 {
-                    m.Invoke(mb, new object[] { other });
+                    continue;
+                }
+                // A throwing handler is logged and the other handlers and pairs still get theirs.
+                try
+                {
+                    m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, new object[] { other }, null);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(e);
                 }
             }
         }

@@ -83,7 +83,6 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         public void EnableKeyword(string keyword) => _Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => _Keywords.Contains(keyword);
         public void SetFloat(string name, float value) => _Floats[name] = value;
         public float GetFloat(string name) => _Floats.TryGetValue(name, out float v) ? v : 0f;
@@ -120,8 +119,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// No animation runs; the parameters are kept. A trigger stays set until ResetTrigger, and the
-    /// host reads it with IsTriggerSet.
+    /// No animation runs; the parameters are kept. A trigger stays set once set; the host reads it
+    /// with IsTriggerSet.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -134,7 +133,6 @@ namespace UnityEngine
         public bool applyRootMotion { get => _ApplyRootMotion; set => _ApplyRootMotion = value; }
 
         public void SetTrigger(string name) => _Triggers.Add(name);
-        public void ResetTrigger(string name) => _Triggers.Remove(name);
         public void SetBool(string name, bool value) => _Bools[name] = value;
         public bool GetBool(string name) => _Bools.TryGetValue(name, out bool b) && b;
 

@@ -11,14 +11,11 @@ namespace UnityEngine
         internal static double s_Time;
 
         public static float deltaTime { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time => (float)s_Time;
 
-        // One fixed step per frame, of the frame's length.
         internal static void Advance(float dt)
         {
             deltaTime = dt;
-            fixedDeltaTime = dt;
             s_Time += dt;
         }
 
@@ -26,7 +23,6 @@ namespace UnityEngine
         {
             s_Time = 0;
             deltaTime = 0f;
-            fixedDeltaTime = 0.02f;
         }
     }
 

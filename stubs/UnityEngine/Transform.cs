@@ -74,8 +74,6 @@ namespace UnityEngine
             set => _LocalRotation = _Parent is null ? value : Quaternion.Inverse(_Parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-
         public Vector3 lossyScale
         {
             get
@@ -210,11 +208,10 @@ namespace UnityEngine
 
         List<GameObject> SiblingRoots => gameObject._Asset ? Host.s_AssetRoots : Host.s_Roots;
 
-        public int GetSiblingIndex() => _Parent is null ? SiblingRoots.IndexOf(gameObject) : _Parent._Children.IndexOf(this);
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public void SetSiblingIndex(int index)
+        void SetSiblingIndex(int index)
         {
             if (_Parent is null)
             {

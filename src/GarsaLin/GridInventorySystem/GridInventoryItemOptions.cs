@@ -209,18 +209,11 @@ namespace GarsaLin.GridInventorySystem
             pointerEventData.position = GridInventoryInput.singleton.primaryPointerPosition;
             List<RaycastResult> list = new List<RaycastResult>();
             EventSystem.current.RaycastAll(pointerEventData, list);
-            for (int i = 0; i < list.Count; i++)
+            // Only the topmost hit (the first, index 0) counts; the panel or any of its buttons is inside.
+            if (list.Count == 0) return false;
+            for (Transform hit = list[0].gameObject.transform; hit != null; hit = hit.parent)
             {
-                // Only the topmost hit counts; the panel or any of its buttons is inside.
-                if (list[i].index == 0)
-                {
-                    Transform hit = list[i].gameObject.transform;
-                    while (hit != null)
-                    {
-                        if (hit == _container) return true;
-                        hit = hit.parent;
-                    }
-                }
+                if (hit == _container) return true;
             }
             return false;
         }

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: UIBehaviour, EventSystem with its UI raycast, PointerEventData, RaycastResult.
+using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -96,12 +97,13 @@ namespace UnityEngine.EventSystems
                 return false;
             }
             Rect r = rt.rect;
-            Vector3 scale = rt.lossyScale;
-            var corners = new Vector2[4];
-            corners[0] = Corner(rt, scale, r.xMin, r.yMin);
-            corners[1] = Corner(rt, scale, r.xMin, r.yMax);
-            corners[2] = Corner(rt, scale, r.xMax, r.yMax);
-            corners[3] = Corner(rt, scale, r.xMax, r.yMin);
+            // The world pose is read once for the four corners.
+            rt.GetWorld(out Vector3 position, out Quaternion rotation, out Vector3 scale);
+            Span<Vector2> corners = stackalloc Vector2[4];
+            corners[0] = Corner(position, rotation, scale, r.xMin, r.yMin);
+            corners[1] = Corner(position, rotation, scale, r.xMin, r.yMax);
+            corners[2] = Corner(position, rotation, scale, r.xMax, r.yMax);
+            corners[3] = Corner(position, rotation, scale, r.xMax, r.yMin);
             // Inside a convex quad: the point is on the same side of all four edges. A flat quad
             // (zero size or scale) holds nothing.
             bool anyPos = false, anyNeg = false;
@@ -117,9 +119,9 @@ namespace UnityEngine.EventSystems
             return area != 0f && !(anyPos && anyNeg);
         }
 
-        private static Vector2 Corner(RectTransform rt, Vector3 scale, float x, float y)
+        private static Vector2 Corner(Vector3 position, Quaternion rotation, Vector3 scale, float x, float y)
         {
-            return rt.position + rt.rotation * Vector3.Scale(new Vector3(x, y, 0f), scale);
+            return position + rotation * Vector3.Scale(new Vector3(x, y, 0f), scale);
         }
     }
 }

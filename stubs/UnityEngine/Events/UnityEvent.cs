@@ -11,8 +11,8 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     /// <summary>
-    /// The listener list shared by every arity. Invoke walks a copy, so a listener may add or remove
-    /// listeners while the event runs. The list is made on first use, so an event copied without
+    /// The listener list shared by every arity. Invoke walks a copy, so a listener may add listeners
+    /// while the event runs. The list is made on first use, so an event copied without
     /// running its initialisers still works (runtime listeners are not part of a copy, as in Unity).
     /// </summary>
     [Serializable]
@@ -29,19 +29,9 @@ namespace UnityEngine.Events
             }
         }
 
-        protected void Remove(Delegate d)
-        {
-            _Listeners?.Remove(d);
-        }
-
         protected Delegate[] Snapshot()
         {
             return _Listeners == null ? Array.Empty<Delegate>() : _Listeners.ToArray();
-        }
-
-        public void RemoveAllListeners()
-        {
-            _Listeners?.Clear();
         }
     }
 
@@ -49,7 +39,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -64,7 +53,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -79,7 +67,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
 
         public void Invoke(T0 arg0, T1 arg1)
         {
@@ -94,7 +81,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
@@ -109,7 +95,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
