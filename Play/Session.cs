@@ -303,8 +303,8 @@ public class Session
         {
             // The contest's controls: the aim arrow (0 at the bar's left end, 1 at its right) and the pose selector.
             float x = GameScene.Aim.transform.Find("Arrow").localPosition.x / ((RectTransform)GameScene.Aim.transform).rect.width;
-            State("aim", GameScene.Aim.IsMove ? "moving" : F("stopped at {0:0.00} (points x{1:0.#})", x, GameScene.Aim.GetDifferent()));
-            State("pose selector", GameScene.Poses.IsRandom ? "cycling" : ((ActionType)GameScene.Poses.CurIndex).ToString());
+            State("aim", GameScene.Aim.IsMove ? F("moving at {0:0.00}", x) : F("stopped at {0:0.00} (points x{1:0.#})", x, GameScene.Aim.GetDifferent()));
+            State("pose selector", (GameScene.Poses.IsRandom ? "cycling at " : "") + (ActionType)GameScene.Poses.CurIndex);
         }
         State("shop", GridText(), true);
         State("actors", string.Join(", ", UnityEngine.Object.FindObjectsByType<ControlActor>(FindObjectsInactive.Include, FindObjectsSortMode.None)

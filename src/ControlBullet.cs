@@ -27,10 +27,12 @@ public class ControlBullet : MonoBehaviour
     }
     private void OnEnable()
     {
-        // Cleared on reuse so a recycled bullet does not chase its previous target.
+        // Cleared on reuse so a recycled bullet does not chase its previous target or keep its
+        // previous speed.
         this._Target = null;
         this.Timer = 0;
         _IsTriggered = false;
+        _Rigidbody.linearVelocity = Vector2.zero;
     }
     public void Init(ControlActor shooter, ControlActor target, float damage, Vector3 scale, float speed, int index = 0)
     {

@@ -350,8 +350,13 @@ public class ComponentTests : SceneTest
     public void Bullet_FanShotsRiseOrDipThenHome(int index, float side)
     {
         StartGame();
+        // The shot reuses a fan-1 bullet that hit and went back to its pool, and starts at rest.
+        ControlBullet first = Fire("Normal", Enemy, 1);
+        Assert.True(RunUntil(() => !first.gameObject.activeSelf, 5f));
+        Assert.True(RunUntil(() => Bleeds(Enemy).Length == 0, 2f));
         float y = Player.transform.position.y;
         ControlBullet b = Fire("Normal", Enemy, index);
+        Assert.Same(first, b);
         Host.Run(0.5f);
         Assert.True((b.transform.position.y - y) * side > 3f);
         Assert.True(RunUntil(() => Bleeds(Enemy).Length > 0, 5f));

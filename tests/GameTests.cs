@@ -19,6 +19,7 @@ using static GlobalParameters;
 public class GameTests : SceneTest
 {
     Session _S;
+    StringWriter _Out;
 
     static ControlPlayerManager Pm => ControlPlayerManager.Instance;
     static UIManager Ui => UIManager.Instance;
@@ -27,11 +28,12 @@ public class GameTests : SceneTest
     static BattlePanel Battle => BattlePanel.Instance;
     static GridInventory Shop => GameScene.Shop;
 
-    // The game as the program starts it; what the game logs stays in Logged.
+    // The game as the program starts it; what the game logs stays in Logged, what it prints in _Out.
     void StartGame()
     {
         GameScene.Build();
-        _S = new Session(TextWriter.Null);
+        _Out = new StringWriter();
+        _S = new Session(_Out);
         Host.Log = Logged.Add;
         _S.Start();
     }
@@ -234,12 +236,15 @@ public class GameTests : SceneTest
         Assert.False(Ui.ShopPanel.activeSelf || Ui.TextPanel.activeSelf);
         Assert.Equal(ActionTypeCN[Battle.CurAction], BattleText("ActionNameText").text);
         Assert.True(GameScene.Aim.IsMove);
+        // The report shows where the arrow is while it moves, and the pose the selector highlights.
         Do("wait 1");
+        Assert.Matches(@"aim: moving at 0\.\d\d", _Out.ToString());
         Assert.True(Gm.IsBattle && Gm.Enemy.gameObject.activeSelf);
         Assert.Equal("58", BattleText("CountDownText").text);
         Do("click Action");
         Assert.False(GameScene.Aim.IsMove);
         Assert.True(GameScene.Poses.IsRandom);
+        Assert.Contains("pose selector: cycling at " + (ActionType)GameScene.Poses.CurIndex, _Out.ToString());
         Do("click Action");
         Assert.False(GameScene.Poses.IsRandom);
         Assert.False(ActionButton.interactable);

@@ -41,7 +41,7 @@ public class InventoryTests : SceneTest
     }
 
     // Job 25: Bind on an empty inventory takes the storage's size and restores its items; the bound
-    // inventory's changes go to the storage; Unbind clears the inventory but not the storage.
+    // inventory's changes go to the storage; Unbind leaves an empty grid but keeps the storage.
     [Fact]
     public void Job25_BindRestoresAStorage()
     {
@@ -65,6 +65,8 @@ public class InventoryTests : SceneTest
         GridInventory.Unbind(s.Inventory);
         Host.Frame();
         Assert.Empty(s.Inventory.items);
+        Assert.Equal(0f, s.Inventory.weight);
+        Put(s.Inventory, s.Box, 0, 0);
         Assert.Equal(2, storage.items.Count);
         NoErrors();
     }
@@ -321,7 +323,8 @@ public class InventoryTests : SceneTest
     }
 
     // SplitItem puts the copy in the first free cell, turned when only the turned size fits there, and
-    // gives nothing when neither fits or the stack is too small.
+    // gives nothing when neither fits or the stack is too small; at a given cell it checks the
+    // footprint of the rotation asked.
     [Fact]
     public void SplitItem_TurnsTheCopyWhenOnlyThatFits()
     {
@@ -336,6 +339,12 @@ public class InventoryTests : SceneTest
         Assert.Equal((new Vector2Int(2, 0), Rotation.Rotated), (GridInventory.GetItemCoordinates(copy), copy.rotation));
         Assert.Null(GridInventory.SplitItem(plank, 1));
         Assert.Equal(4, plank.amount);
+        GridInventory.Remove(copy, true);
+        GridInventory.Remove(GridInventory.GetItemOnCoordinates(s.Inventory, new Vector2Int(1, 1)), true);
+        // Turned at (1,1), the copy would cover a third row the grid lacks.
+        Assert.Null(GridInventory.SplitItem(plank, 1, 1, 1, Rotation.Rotated));
+        copy = GridInventory.SplitItem(plank, 1, 2, 0, Rotation.Rotated);
+        Assert.Equal((new Vector2Int(2, 0), Rotation.Rotated), (GridInventory.GetItemCoordinates(copy), copy.rotation));
     }
 
     // A slot takes an item only when every slot tag matches (case aside); a second item sends the first

@@ -62,6 +62,8 @@ namespace UnityEngine
         private Vector2 _Force;
         private Vector2? _MoveTarget;
 
+        public Vector2 linearVelocity { get { return _Velocity; } set { _Velocity = value; } }
+
         public void MovePosition(Vector2 position)
         {
             _MoveTarget = position;

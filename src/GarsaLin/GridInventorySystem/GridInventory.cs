@@ -1685,6 +1685,12 @@ namespace GarsaLin.GridInventorySystem
                     {
                         int width = item.width;
                         int height = item.height;
+                        // A copy asked turned other than the item takes the swapped footprint.
+                        if (rotation != item.rotation)
+                        {
+                            width = item.height;
+                            height = item.width;
+                        }
                         Vector2Int availableCoordinates = new Vector2Int(x, y);
                         if (availableCoordinates.x == -1 && availableCoordinates.y == -1)
                         {
@@ -1825,6 +1831,8 @@ namespace GarsaLin.GridInventorySystem
                 _bindedStorage = null;
                 _items.Clear();
                 ClearContainer();
+                CreateGrid();
+                _UpdateWeight();
             }
         }
         // Weight
