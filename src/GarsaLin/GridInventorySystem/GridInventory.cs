@@ -1683,14 +1683,10 @@ namespace GarsaLin.GridInventorySystem
                 {
                     if (item.amount > amount)
                     {
-                        int width = item.width;
-                        int height = item.height;
-                        // A copy asked turned other than the item takes the swapped footprint.
-                        if (rotation != item.rotation)
-                        {
-                            width = item.height;
-                            height = item.width;
-                        }
+                        // The footprint of the rotation asked, as _Add will occupy it.
+                        Vector2Int size = item.GetSize(rotation);
+                        int width = size.x;
+                        int height = size.y;
                         Vector2Int availableCoordinates = new Vector2Int(x, y);
                         if (availableCoordinates.x == -1 && availableCoordinates.y == -1)
                         {
