@@ -355,7 +355,7 @@ public class ControlActor : ControlUnit
         UIManager.Instance.MovingBattleBG(!IsPlayer);
     }
     /// <summary>
-    /// AI posing loop. It runs while a battle is on, and the flag is checked only after each wait.
+    /// AI posing loop. It runs while a battle is on, and the flag is checked again after each wait.
     /// </summary>
     IEnumerator BodyShow()
     {
@@ -367,6 +367,9 @@ public class ControlActor : ControlUnit
             // The wait is between 3 and 5.1 - Intelligence/100 seconds. At Intelligence 100 that
             // is 3 to 4.1 s. Higher intelligence makes the opponent pose more often.
             yield return new WaitForSeconds(Random.Range(3f, 5.1f - Intelligence / 100f));
+            // A battle that ended during the wait gets no more poses or points.
+            if (!GameManager.Instance.IsBattle)
+                yield break;
             GlobalParameters.ActionType ga = BattlePanel.Instance.GetRandomAction();
             // The opponent scores only when its random pose matches the action the panel currently
             // asks for.

@@ -65,8 +65,9 @@ public class ControlBullet : MonoBehaviour
     private void Update()
     {
         Timer += Time.deltaTime;
-        // Lifetime cap: after 6 seconds the bullet is recycled even if it never hit.
-        if (Timer >= LastTime) PoolManager.PoolsArray["_Bullets"].RecoverGameObject(gameObject);
+        // Lifetime cap: after 6 seconds the bullet is recycled if it never hit; a hit recycles it
+        // itself after its delayed effect.
+        if (Timer >= LastTime && !_IsTriggered) PoolManager.PoolsArray["_Bullets"].RecoverGameObject(gameObject);
         //持续追踪
         if (_Target)  MoveTrace();
     }

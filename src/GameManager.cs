@@ -69,20 +69,15 @@ public class GameManager : MonoBehaviour
     {
         Player = ResourcesManager.GetInstance().LoadAsset("Prefabs/AN", true, PlayerBirthPoint.transform.position, Quaternion.identity, PlayerBirthPoint).GetComponent<ControlActor>();
 
-        // Enemy must exist before the fields below are set. It stays hidden until a battle starts.
+        // GetCurHero sets up the enemy it loads and points the two at each other. The enemy stays
+        // hidden until a battle starts.
         GetCurHero();
         Enemy.gameObject.SetActive(false);
 
 
         //设置属性
         Player.IsPlayer = true;
-        Enemy.IsPlayer = false;
         Player.transform.position += Player.PositionFix;
-        Enemy.transform.position += Enemy.PositionFix;
-
-        Player.CurTarget = Enemy;
-        Enemy.CurTarget = Player;
-        Enemy.transform.rotation = Quaternion.Euler(0, 180, 0);
     }
     #endregion
 
@@ -129,6 +124,14 @@ public class GameManager : MonoBehaviour
         else
             Enemy = ResourcesManager.GetInstance().LoadAsset("Prefabs/" + Heroes[Random.Range(0, Heroes.Length)].ToString(), true, EnemyBirthPoint.transform.position, Quaternion.identity, EnemyBirthPoint).GetComponent<ControlActor>();
 
+        // Each newly loaded enemy is set up here, so a later rival is placed, turned and targeted
+        // as the first one was.
+        Enemy.IsPlayer = false;
+        Enemy.transform.position += Enemy.PositionFix;
+
+        Player.CurTarget = Enemy;
+        Enemy.CurTarget = Player;
+        Enemy.transform.rotation = Quaternion.Euler(0, 180, 0);
     }
 
     //C.开始流程主题
@@ -198,7 +201,11 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public void RefreshShop()
     {
-        // A restock costs a flat 20 gold.
+        // A restock costs a flat 20 gold; short of it, nothing is charged and the stock stays.
+        if (ControlPlayerManager.Instance.CurGold < 20)
+        {
+            return;
+        }
         ControlPlayerManager.Instance.CurGold -= 20;
         InitShop();
     }

@@ -60,6 +60,8 @@ public class TypeBar : MonoBehaviour
         IsRandom = isOn;
         if (isOn)
         {
+            // One still waiting from an earlier turn is stopped, so only one advances the selection.
+            StopAllCoroutines();
             StartCoroutine(RandomType());
         }
     }

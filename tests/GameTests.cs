@@ -275,6 +275,10 @@ public class GameTests : SceneTest
         Assert.Equal(0f, Ui.ShopBG.position.x, 3);
         ToContest();
         Assert.Equal(HeroType.CR, Gm.Enemy.CurHeroType);
+        // The new rival is set up as the first was: turned to face the player, the two targeting each other.
+        Assert.Equal((false, -1f), (Gm.Enemy.IsPlayer, Gm.Enemy.transform.right.x));
+        Assert.Same(Gm.Enemy, Player.CurTarget);
+        Assert.Same(Player, Gm.Enemy.CurTarget);
     }
 
     [Fact]
@@ -319,6 +323,8 @@ public class GameTests : SceneTest
     {
         StartGame();
         Transform sm = SoundManagerAddOne.Instance.transform;
+        // The scene's own component is the instance; none is added beside it.
+        Assert.Single(sm.gameObject.GetComponents<SoundManagerAddOne>());
         AudioSource music = sm.Find("MusicSource").GetChild(0).GetComponent<AudioSource>();
         AudioSource xiu = sm.Find("SoundSource").Find("xiu").GetComponent<AudioSource>();
         Logged.Clear();

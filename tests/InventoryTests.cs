@@ -177,7 +177,7 @@ public class InventoryTests : SceneTest
     [Fact]
     public void Job30_ThirdPersonWalksOrbitsAndJumps()
     {
-        var (_, body) = ThirdPersonScene();
+        var (camera, body) = ThirdPersonScene();
         Host.Run(0.2f);
         Input.SetAxis("Vertical", 1f);
         Host.Run(1f);
@@ -196,6 +196,13 @@ public class InventoryTests : SceneTest
         Assert.True(body.transform.position.y > 2.5f);
         Host.Run(2f);
         Assert.Equal(1f, body.transform.position.y, 3);
+        // With no camera in the scene the rig brings its own, which follows a character there.
+        Object.DestroyImmediate(body);
+        Object.DestroyImmediate(camera);
+        var lone = new GameObject("Lone");
+        lone.AddComponent<GridInventoryDemoThirdPersonCharacterController>();
+        Host.Run(1f);
+        Assert.Contains(Object.FindObjectsByType<Camera>(FindObjectsSortMode.None), c => c.transform.position.z < -4f);
         NoErrors();
     }
 

@@ -33,7 +33,12 @@ namespace Kernal
         public GameObject LoadAsset(string path, bool isCache, Vector3 pos, Quaternion rot, Transform parent = null)
         {
 
-            GameObject go = GameObject.Instantiate(LoadResource<GameObject>(path, isCache), pos, rot, parent);
+            // A missing resource is not instantiated, so the check below logs it.
+            GameObject go = LoadResource<GameObject>(path, isCache);
+            if (go != null)
+            {
+                go = GameObject.Instantiate(go, pos, rot, parent);
+            }
             if (go == null)
             {
                 Debug.Log(GetType()?.ToString() + "can not find specific resouce");
@@ -47,12 +52,12 @@ namespace Kernal
         public GameObject LoadAsset(string path, bool isCache, Transform parent = null)
         {
             GameObject go = LoadResource<GameObject>(path, isCache);
-            GameObject unitPrefab;
-            if (parent)
+            GameObject unitPrefab = null;
+            if (go != null && parent)
             {
                 unitPrefab = GameObject.Instantiate(go, parent);
             }
-            else
+            else if (go != null)
             {
                 unitPrefab = GameObject.Instantiate(go);
             }

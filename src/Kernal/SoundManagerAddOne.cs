@@ -23,22 +23,14 @@ namespace Kernal
         AudioSource[] MusicAudioSources;
 
         /// <summary>
-        /// Runs once, before the type is first used. It finds the object tagged "SoundManager",
-        /// keeps it across scene loads and adds this component, so Instance is set here rather than
-        /// in Awake.
-        /// </summary>
-        static SoundManagerAddOne()
-        {
-            var soundManager = GameObject.FindGameObjectWithTag("SoundManager");
-            DontDestroyOnLoad(soundManager);
-            Instance = soundManager.AddComponent<SoundManagerAddOne>();
-        }
-
-        /// <summary>
+        /// The component sits on the sound manager's object, which is kept across scene loads.
+        /// Instance is set here, where engine calls are allowed, not when the type is first used.
         /// The order matters here: InitDic reads the arrays that InitAudioAndMusicSource fills.
         /// </summary>
         void Awake()
         {
+            Instance = this;
+            DontDestroyOnLoad(gameObject);
 
             InitAudioAndMusicSource();
 

@@ -58,6 +58,15 @@ namespace GarsaLin.GridInventorySystem
         }
 
         // ---------------------------------------------------
+        // OnDestroy
+        // ---------------------------------------------------
+        private void OnDestroy()
+        {
+            // The event is static, so it would otherwise keep calling a destroyed demo.
+            GridInventory.OnItemOptionClicked -= OnItemOptionClicked;
+        }
+
+        // ---------------------------------------------------
         // OnItemOptionClicked
         // ---------------------------------------------------
         private void OnItemOptionClicked(GridInventory inventory, GridInventoryItem item, int option)

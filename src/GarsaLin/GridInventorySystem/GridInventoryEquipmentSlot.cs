@@ -482,10 +482,11 @@ namespace GarsaLin.GridInventorySystem
         /// </summary>
         public void _Generate()
         {
-            // This destroys every child, at any depth, and rebuilds Background, Center and
-            // Highlight. The order sets draw order, so the highlight ends up above the background.
+            // This destroys every child, at any depth (deepest first, so none is gone before it is
+            // reached), and rebuilds Background, Center and Highlight. The order sets draw order, so
+            // the highlight ends up above the background.
             Transform[] t = GetComponentsInChildren<Transform>();
-            for(int i=0; i < t.Length; i++)
+            for(int i = t.Length - 1; i >= 0; i--)
             {
                 if(t[i] != this.transform)
                 {

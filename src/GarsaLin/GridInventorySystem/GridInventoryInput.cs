@@ -131,12 +131,12 @@ namespace GarsaLin.GridInventorySystem
         }
 
         /// <summary>
-        /// A second instance that reaches here after the flag is set destroys itself, so only the
+        /// A second instance that reaches here once a singleton is set destroys itself, so only the
         /// singleton is kept.
         /// </summary>
         private void Initialize()
         {
-            if(_initialized == true)
+            if(_initialized == true || (_singleton != null && _singleton != this))
             {
                 if(_singleton != this)
                 {
@@ -144,6 +144,7 @@ namespace GarsaLin.GridInventorySystem
                 }
                 return;
             }
+            _singleton = this;
             _initialized = true;
             DontDestroyOnLoad(this.gameObject);
         }

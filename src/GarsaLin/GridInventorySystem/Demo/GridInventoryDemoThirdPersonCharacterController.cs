@@ -56,6 +56,10 @@ namespace GarsaLin.GridInventorySystem.Demo {
             if (_camera == null) {
                 _camera = Camera.main;
             }
+            // With no camera in the scene either, the rig brings its own.
+            if (_camera == null) {
+                _camera = new GameObject("Camera").AddComponent<Camera>();
+            }
             // These objects are left without a parent, so the root follows the character's
             // position but not its rotation.
             _cameraRoot = new GameObject("CameraRoot").transform;
@@ -116,8 +120,9 @@ namespace GarsaLin.GridInventorySystem.Demo {
             if (_moving) {
                 Vector3 _moveDirection = _cameraSnap.forward.normalized * _direction.z + _cameraSnap.right.normalized * _direction.x;
                 // Dropping the height component stops a tilted camera from steering the character
-                // into or off the ground.
+                // into or off the ground; normalizing again keeps the full speed at any pitch.
                 _moveDirection.y = 0;
+                _moveDirection.Normalize();
                 _controller.Move(_moveDirection * _moveSpeed * Time.deltaTime);
                 transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(_moveDirection), _rotateSpeed * Time.deltaTime);
             }
