@@ -180,7 +180,7 @@ public class BattlePanel : MonoBehaviour
     }
 
     /// <summary>
-    /// 核心功能1： 按键功能
+    /// 按键功能
     /// </summary>
     public void PlayAction()
     {
@@ -230,7 +230,7 @@ public class BattlePanel : MonoBehaviour
     }
 
     /// <summary>
-    /// 核心功能2：继续新一轮
+    /// 继续新一轮
     /// </summary>
     public void ContinueNewRound()
     {

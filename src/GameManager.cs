@@ -84,7 +84,7 @@ public class GameManager : MonoBehaviour
     //开始游戏流程
     public void InitGame()
     {
-        //2.开始计算游戏数值
+        //开始计算游戏数值
         ControlPlayerManager.Instance.PreDaysLeft -= 1;
         //时间还未到 商店打开
         if (ControlPlayerManager.Instance.PreDaysLeft > 0)
@@ -134,7 +134,7 @@ public class GameManager : MonoBehaviour
         Enemy.transform.rotation = Quaternion.Euler(0, 180, 0);
     }
 
-    //C.开始流程主题
+    //开始流程主题
     IEnumerator InitGameProcess()
     {
         IsToggleView = 0;
@@ -153,7 +153,7 @@ public class GameManager : MonoBehaviour
 
         // IsBattle is set before either side starts combat.
         IsBattle = true;
-        //8.0战斗状态下 算实际攻速 开启战斗逻辑
+        //战斗状态下 算实际攻速 开启战斗逻辑
         Player.StartCombat(false);
         Enemy.StartCombat(true);
 
