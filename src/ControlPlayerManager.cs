@@ -86,7 +86,7 @@ public class ControlPlayerManager : MonoBehaviour
     {
         // Runs the daily update once, so the starting values assigned after it overwrite its
         // changes.
-        PreDaysLeft = 3;
+        PreDaysLeft = GapDays;
         HeartBeat = 60;
         LiverHealth = 100;
         CurGold = 3000;

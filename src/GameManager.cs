@@ -95,7 +95,7 @@ public class GameManager : MonoBehaviour
         //时间到了 开始战斗
         else
         {
-            // Battle starts once PreDaysLeft reaches 0. With GapYears = 3, the third InitGame
+            // Battle starts once PreDaysLeft reaches 0. With GapDays = 3, the third InitGame
             // after a battle brings it to 0.
             StartCoroutine(InitGameProcess());
         }
@@ -169,7 +169,7 @@ public class GameManager : MonoBehaviour
         Enemy.gameObject.SetActive(false);
         UIManager.Instance.BattlePanel.gameObject.SetActive(false);
         // Restarts the day countdown for the next shop phase.
-        ControlPlayerManager.Instance.PreDaysLeft = GlobalParameters.GapYears;
+        ControlPlayerManager.Instance.PreDaysLeft = GlobalParameters.GapDays;
         UIManager.Instance.ShopBG.DOMoveX(0, 1.5f, false).SetEase(Ease.InSine);
         yield return new WaitForSeconds(0.6f);
         UIManager.Instance.TextPanel.gameObject.SetActive(true);

@@ -157,7 +157,7 @@ public static class GlobalParameters
     /// <summary>
     /// Number of shop days between battles.
     /// </summary>
-    public static int GapYears = 3;
+    public static int GapDays = 3;
 
     public static bool IsAvaToUse(GlobalParameters.BodyParts bp, GlobalParameters.InType it)
     {
