@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Each frame, applies the camera size and position chosen by GameManager.IsToggleView; 0 is the
+/// Each frame, applies the camera size and position chosen by GameManager.CurView; 0 is the
 /// wide view and 1 and 2 are closer views.
 /// </summary>
 public class ControlCamera : MonoBehaviour
@@ -13,7 +13,7 @@ public class ControlCamera : MonoBehaviour
     }
     private void Update()
     {
-        switch (GameManager.Instance.IsToggleView)
+        switch (GameManager.Instance.CurView)
         {
             // Values other than 0, 1 or 2 leave the camera where it was.
             case 0:

@@ -44,8 +44,8 @@ public class GameManager : MonoBehaviour
 
     private ControlActor _Enemy;
     public ControlActor Enemy { get => _Enemy; set => _Enemy = value; }
-    private int _IsToggleView;
-    public int IsToggleView { get => _IsToggleView; set => _IsToggleView = value; }
+    private int _CurView;
+    public int CurView { get => _CurView; set => _CurView = value; }
     public bool IsBattle { get => _IsBattle; set => _IsBattle = value; }
 
 
@@ -137,7 +137,7 @@ public class GameManager : MonoBehaviour
     //开始流程主题
     IEnumerator InitGameProcess()
     {
-        IsToggleView = 0;
+        CurView = 0;
         UIManager.Instance.TextPanel.gameObject.SetActive(false);
         UIManager.Instance.ShopPanel.gameObject.SetActive(false);
         UIManager.Instance.BattlePanel.gameObject.SetActive(true);
@@ -261,7 +261,7 @@ public class GameManager : MonoBehaviour
     public void ToggleView()
     {
         // Cycles 0, 1, 2, 0.
-        IsToggleView = IsToggleView >= 2 ? 0 : IsToggleView + 1;
+        CurView = CurView >= 2 ? 0 : CurView + 1;
     }
 
 }

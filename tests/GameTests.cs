@@ -304,7 +304,7 @@ public class GameTests : SceneTest
         StartGame();
         Do("click View");
         Camera cam = Camera.main;
-        Assert.Equal(1, Gm.IsToggleView);
+        Assert.Equal(1, Gm.CurView);
         Assert.Equal(9f, cam.orthographicSize);
         Assert.Equal(new Vector3(-3.6f, 1.2f, -10f), cam.transform.position);
     }
@@ -501,11 +501,11 @@ public class GameTests : SceneTest
         StartGame();
         Camera cam = Camera.main;
         Do("click View", "click View");
-        Assert.Equal((2, 9f, new Vector3(-3.6f, -5.1f, -10f)), (Gm.IsToggleView, cam.orthographicSize, cam.transform.position));
+        Assert.Equal((2, 9f, new Vector3(-3.6f, -5.1f, -10f)), (Gm.CurView, cam.orthographicSize, cam.transform.position));
         Do("click View");
-        Assert.Equal((0, 12.9f, new Vector3(0f, 0f, -10f)), (Gm.IsToggleView, cam.orthographicSize, cam.transform.position));
+        Assert.Equal((0, 12.9f, new Vector3(0f, 0f, -10f)), (Gm.CurView, cam.orthographicSize, cam.transform.position));
         Do("click View");
         ToContest();
-        Assert.Equal((0, 12.9f), (Gm.IsToggleView, cam.orthographicSize));
+        Assert.Equal((0, 12.9f), (Gm.CurView, cam.orthographicSize));
     }
 }
