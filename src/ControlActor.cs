@@ -453,7 +453,7 @@ public class ControlActor : ControlUnit
         ps.transform.localScale = Vector3.one;
         ps.Stop();
         if (bloodEnhanced)
-            SetHNBBleed(ps, damage);
+            SetEnhancedBleed(ps, damage);
         else
             SetBleed(ps, damage);
         ps.Play();
@@ -463,7 +463,7 @@ public class ControlActor : ControlUnit
     /// 100 passed by UseItem, 1000 hits every cap: 0.39 s duration, speed 15 and 900 particles per
     /// second.
     /// </summary>
-    internal void SetHNBBleed(ParticleSystem ps, float damage)
+    internal void SetEnhancedBleed(ParticleSystem ps, float damage)
     {
         damage *= 10;
         ParticleSystem.MainModule psm = ps.main;
