@@ -740,48 +740,48 @@ public class ControlActor : ControlUnit
     /// </summary>
     public void AddFullBodyMuscle(float mi, int num)
     {
-        List<int> removeType = GlobalParameters.GetRandomNumberNoRepeat(0, 8, num);
-        if (removeType.Contains(0))
+        List<int> chosenParts = GlobalParameters.GetRandomNumberNoRepeat(0, 8, num);
+        if (chosenParts.Contains(0))
         {
             ControlPlayerManager.Instance.LeftArm1Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.LeftArm1));
         }
-        if (removeType.Contains(1))
+        if (chosenParts.Contains(1))
         {
             ControlPlayerManager.Instance.LeftArm2Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.LeftArm2));
         }
-        if (removeType.Contains(2))
+        if (chosenParts.Contains(2))
         {
             ControlPlayerManager.Instance.RightArm1Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.RightArm1));
         }
-        if (removeType.Contains(3))
+        if (chosenParts.Contains(3))
         {
             ControlPlayerManager.Instance.RightArm2Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.RightArm2));
         }
-        if (removeType.Contains(4))
+        if (chosenParts.Contains(4))
         {
             ControlPlayerManager.Instance.ChestMuscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.Chest));
         }
-        if (removeType.Contains(5))
+        if (chosenParts.Contains(5))
         {
             ControlPlayerManager.Instance.LeftLeg1Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.LeftLeg1));
         }
-        if (removeType.Contains(6))
+        if (chosenParts.Contains(6))
         {
             ControlPlayerManager.Instance.LeftLeg2Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.LeftLeg2));
         }
-        if (removeType.Contains(7))
+        if (chosenParts.Contains(7))
         {
             ControlPlayerManager.Instance.RightLeg1Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.RightLeg1));
         }
-        if (removeType.Contains(8))
+        if (chosenParts.Contains(8))
         {
             ControlPlayerManager.Instance.RightLeg2Muscle += mi;
             StartCoroutine(UpdateMuscle(GlobalParameters.BodyParts.RightLeg2));
