@@ -492,7 +492,6 @@ public class ControlActor : ControlUnit
     }
     IEnumerator BeforeAttackSkill()
     {
-        var heroType = CurHeroType;
         yield return null;
     }
 
@@ -611,15 +610,8 @@ public class ControlActor : ControlUnit
     /// </summary>
     public void UseItem(GridItemProperties gip, GlobalParameters.BodyParts bp, Transform t)
     {
-        if (gip is SteroidItemProperties)
+        if (gip is SteroidItemProperties sip)
         {
-
-            SteroidItemProperties sip = gip as SteroidItemProperties;
-
-            if (sip == null)
-            {
-                return;
-            }
             //注射不可将道具用于头部
             if (bp == GlobalParameters.BodyParts.Head && sip.InWay == GlobalParameters.InType.Inject)
                 return;
@@ -687,9 +679,9 @@ public class ControlActor : ControlUnit
                     break;
             }
         }
-        if (gip is FoodItemProperties)
+        if (gip is FoodItemProperties fip)
         {
-            switch ((gip as FoodItemProperties).CurFood)
+            switch (fip.CurFood)
             {
                 case GlobalParameters.FoodType.Rice:
                     // Rice grows muscle only when one day or fewer remains.
