@@ -31,8 +31,7 @@ public class StatusIcon : MonoBehaviour
 
     public void UpdateIcon(int lnum)
     {
-        // Calling ToString on an int always gives text, so the fallback is never used.
-        NumText.text = lnum.ToString() ?? "";
+        NumText.text = lnum.ToString();
         UpdateEffect();
     }
 
