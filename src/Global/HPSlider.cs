@@ -34,7 +34,7 @@ namespace Global
         void Start()
         {
             _UISlider = gameObject.GetComponent<Slider>();
-            _WorldCamera = Camera.main.GetComponent<Camera>();
+            _WorldCamera = Camera.main;
             _UICamera = UIManager.Instance.UICamera;
         }
 
@@ -60,7 +60,7 @@ namespace Global
                 var pos = _WorldCamera.WorldToScreenPoint(_TargetEnemyObject.transform.position +
                     new Vector3(0, MeshSize.y / 2, 0) + Vector3.up);
                 pos.z = 0;
-                transform.position = new Vector3(pos.x, pos.y, pos.z);
+                transform.position = pos;
             }
         }
 
@@ -73,7 +73,7 @@ namespace Global
             _TargetEnemyObject = go;
             // Only a ControlActor flagged as the player gets a green HP fill. Other units keep the
             // current colour.
-            if (_TargetEnemyObject as ControlActor && (_TargetEnemyObject as ControlActor).IsPlayer == true)
+            if (_TargetEnemyObject is ControlActor actor && actor.IsPlayer)
             {
                 _HPSlider.color = Color.green;
             }
