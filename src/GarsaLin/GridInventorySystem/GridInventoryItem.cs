@@ -303,8 +303,8 @@ namespace GarsaLin.GridInventorySystem
         {
             // Size uses the base width and height in cell units, so a rotated item is not swapped
             // here; the pivot rotation does the turning.
-            rectTransform.sizeDelta = new Vector2((float)_width, (float)_height) * size;
-            _pivot.sizeDelta = new Vector2((float)_width, (float)_height) * size;
+            rectTransform.sizeDelta = new Vector2(_width, _height) * size;
+            _pivot.sizeDelta = new Vector2(_width, _height) * size;
         }
 
         public void _SetPureSize(Vector2 size)
