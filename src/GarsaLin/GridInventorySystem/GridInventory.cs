@@ -171,7 +171,7 @@ namespace GarsaLin.GridInventorySystem
                         preGeneratedItems[i].gameObject.SetActive(added);
                         if (!added)
                         {
-                            UnhadleItemWithNoPlace(preGeneratedItems[i]);
+                            HandleItemWithNoPlace(preGeneratedItems[i]);
                         }
                     }
                 }
@@ -187,7 +187,7 @@ namespace GarsaLin.GridInventorySystem
                     i.Value.gameObject.SetActive(added);
                     if (!added)
                     {
-                        UnhadleItemWithNoPlace(i.Value);
+                        HandleItemWithNoPlace(i.Value);
                     }
                 }
 
@@ -202,7 +202,7 @@ namespace GarsaLin.GridInventorySystem
                             preGeneratedItems[i].gameObject.SetActive(added);
                             if (!added)
                             {
-                                UnhadleItemWithNoPlace(preGeneratedItems[i]);
+                                HandleItemWithNoPlace(preGeneratedItems[i]);
                             }
                         }
                     }
@@ -1608,7 +1608,7 @@ namespace GarsaLin.GridInventorySystem
             }
             return true;
         }
-        private void UnhadleItemWithNoPlace(GridInventoryItem item)
+        private void HandleItemWithNoPlace(GridInventoryItem item)
         {
         }
         /// <summary>
