@@ -1306,9 +1306,9 @@ namespace GarsaLin.GridInventorySystem
         /// </summary>
         private bool IsAnyPartOfItemIsInsideGrid(GridInventoryItem item)
         {
-            Vector2 pointerCoordinates = ScreenPositionToGridPosition(item.rectTransform.position);
+            Vector2 itemPosition = ScreenPositionToGridPosition(item.rectTransform.position);
             Rect BoxA = new Rect(0, 0, _container.sizeDelta.x, _container.sizeDelta.y);
-            Rect BoxB = new Rect(pointerCoordinates.x, pointerCoordinates.y, item.rectTransform.sizeDelta.x, item.rectTransform.sizeDelta.y);
+            Rect BoxB = new Rect(itemPosition.x, itemPosition.y, item.rectTransform.sizeDelta.x, item.rectTransform.sizeDelta.y);
             if(BoxB.Overlaps(BoxA))
             {
                 return true;
