@@ -95,7 +95,7 @@ namespace GarsaLin.GridInventorySystem
             {
                 // Remembers the first null slot so a new item fills it instead of growing the
                 // list; -1 means none was found.
-                int _nullItems = -1;
+                int _firstNullIndex = -1;
                 for (int i = 0; i < _itemPrefabs.Count; i++)
                 {
                     if (_itemPrefabs[i] != null)
@@ -104,9 +104,9 @@ namespace GarsaLin.GridInventorySystem
                         // so a rejected item leaves the list untouched.
                         if (_itemPrefabs[i].id == item.id) return false;
                     }
-                    else if (_nullItems < 0) _nullItems = i;
+                    else if (_firstNullIndex < 0) _firstNullIndex = i;
                 }
-                AddItemPrefabInternal (item, _nullItems);
+                AddItemPrefabInternal (item, _firstNullIndex);
                 return true;
             }
             return false;
