@@ -13,7 +13,7 @@ using UnityEngine.UI;
 using static GlobalParameters;
 
 /// <summary>
-/// Takes the commands of JOBS.md (click, drag, hover, wait) on a scene built by GameScene.Build.
+/// Takes the README's commands (click, drag, hover, wait) on a scene built by GameScene.Build.
 /// Simulated time passes only while a command runs, in frames of 1/60 s. After each command it
 /// writes what changed: texts, panels, the shop grid, the actors, the camera, the muscles; the
 /// engine's log goes to the same writer as it comes.

@@ -11,8 +11,8 @@ using Xunit;
 using static GlobalParameters;
 
 /// <summary>
-/// Jobs 1-14: the game in the scene that Play builds, driven through Session's commands as the
-/// program runs them, then the rules those jobs rest on. The seeded stock (Random seed 1) holds
+/// The game in the scene that Play builds, driven through Session's commands as the program runs
+/// them, then the rules its flows rest on. The seeded stock (Random seed 1) holds
 /// Winstrol at 0,0, HGH at 2,0, CookBook at 3,0, Anavar x3 at 4,0, Dianabol x2 at 5,0,
 /// Testosterone at 0,1, Trenbolone at 4,1 and Protein at 1,2; cells 1,1, 3,2, 0,3 and 3,3-5,3 are free.
 /// </summary>
@@ -90,10 +90,10 @@ public class GameTests : SceneTest
     // Three days on: the contest opens (the rival shows 1 s later).
     void ToContest() => Do("click NextDay", "click NextDay", "click NextDay");
 
-    /* Jobs 1-14 */
+    /* The flows */
 
     [Fact]
-    public void Job01_StartShowsTheStatsTheStockAndThePlayerWithTheRivalHidden()
+    public void StartShowsTheStatsTheStockAndThePlayerWithTheRivalHidden()
     {
         StartGame();
         Assert.Equal(new[] { "3000", "60BPM", "100%", "45%", "90/200", "50/100" },
@@ -110,7 +110,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job02_RefreshCharges20AndReplacesTheStock()
+    public void RefreshCharges20AndReplacesTheStock()
     {
         StartGame();
         GridInventoryItem[] before = Shop.items.Values.Where(i => i != null).ToArray();
@@ -122,7 +122,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job03_HoverShowsNameDescriptionSideEffectsRouteAndPrice()
+    public void HoverShowsNameDescriptionSideEffectsRouteAndPrice()
     {
         StartGame();
         string cell = Cell("Testosterone");
@@ -137,7 +137,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job04_WhileDraggingTheOrganTextNamesThePartUnderThePointer()
+    public void WhileDraggingTheOrganTextNamesThePartUnderThePointer()
     {
         StartGame();
         string[] c = Cell("Testosterone").Split(',');
@@ -163,7 +163,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job05_InjectingASteroidChangesTheStatsGrowsThePartAndChargesIt()
+    public void InjectingASteroidChangesTheStatsGrowsThePartAndChargesIt()
     {
         StartGame();
         // The first day's muscle loss may still be growing a part back.
@@ -185,7 +185,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job06_FoodOnTheHeadGivesItsEffectsAndIsCharged()
+    public void FoodOnTheHeadGivesItsEffectsAndIsCharged()
     {
         StartGame();
         Do("drag " + Cell("CookBook") + " Head");
@@ -195,7 +195,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job07_DragMovesAnItemToAFreeCellAndTurnsIt()
+    public void DragMovesAnItemToAFreeCellAndTurnsIt()
     {
         StartGame();
         Assert.Null(At(5, 3));
@@ -211,7 +211,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job08_NextDayPaysRaisesIntelligenceAndEnergyAndMasksTheShop()
+    public void NextDayPaysRaisesIntelligenceAndEnergyAndMasksTheShop()
     {
         StartGame();
         int energy = Pm.Energy;
@@ -228,7 +228,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job09_ContestAsksAPoseActionStopsTheAimThenJudges_TheRivalPoses()
+    public void ContestAsksAPoseActionStopsTheAimThenJudges_TheRivalPoses()
     {
         StartGame();
         ToContest();
@@ -260,7 +260,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job10_WinningTheContestReturnsToTheShopForTheNextRival()
+    public void WinningTheContestReturnsToTheShopForTheNextRival()
     {
         StartGame();
         ToContest();
@@ -282,7 +282,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job11_OverdoseAbove260BpmKillsBleedsAndFadesTheEndPanelAfter3s()
+    public void OverdoseAbove260BpmKillsBleedsAndFadesTheEndPanelAfter3s()
     {
         StartGame();
         Pm.HeartBeat = 245;
@@ -299,7 +299,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job12_ViewMovesTheCameraToTheUpperBody()
+    public void ViewMovesTheCameraToTheUpperBody()
     {
         StartGame();
         Do("click View");
@@ -310,7 +310,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job13_QuitEndsTheProgram()
+    public void QuitEndsTheProgram()
     {
         StartGame();
         Assert.False(_S.Ended);
@@ -319,7 +319,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void Job14_SoundManagerPlaysByNameLoopsMusicStopsAllAndPersistsOnRequest()
+    public void SoundManagerPlaysByNameLoopsMusicStopsAllAndPersistsOnRequest()
     {
         StartGame();
         Transform sm = SoundManagerAddOne.Instance.transform;

@@ -7,7 +7,7 @@ using Xunit;
 using static InventoryScene;
 using Rotation = GarsaLin.GridInventorySystem.GridInventoryItem.Rotation;
 
-/// <summary>Jobs 24-30: the grid inventory package, run from its calls and demo components in the game's scene.</summary>
+/// <summary>The grid inventory package, run from its calls and demo components in the game's scene.</summary>
 public class InventoryTests : SceneTest
 {
     static GridInventoryItem Put(GridInventory inventory, GridInventoryItem prefab, int x, int y, int amount = 1)
@@ -22,9 +22,9 @@ public class InventoryTests : SceneTest
 
     void NoErrors() => Assert.DoesNotContain(Logged, l => l.StartsWith("Error"));
 
-    // Job 24: a pointer drag moves an item to a free cell and snaps it there; a right click on the way rotates it.
+    // A pointer drag moves an item to a free cell and snaps it there; a right click on the way rotates it.
     [Fact]
-    public void Job24_DragMovesAndRotatesAnItem()
+    public void DragMovesAndRotatesAnItem()
     {
         var s = new InventoryScene();
         s.Start();
@@ -40,10 +40,10 @@ public class InventoryTests : SceneTest
         NoErrors();
     }
 
-    // Job 25: Bind on an empty inventory takes the storage's size and restores its items; the bound
+    // Bind on an empty inventory takes the storage's size and restores its items; the bound
     // inventory's changes go to the storage; Unbind leaves an empty grid but keeps the storage.
     [Fact]
-    public void Job25_BindRestoresAStorage()
+    public void BindRestoresAStorage()
     {
         var s = new InventoryScene();
         var storage = s.Add<GridInventoryStorage>("Storage");
@@ -71,9 +71,9 @@ public class InventoryTests : SceneTest
         NoErrors();
     }
 
-    // Job 26: a library loads every item prefab under Resources once, and serves them by id or at random.
+    // A library loads every item prefab under Resources once, and serves them by id or at random.
     [Fact]
-    public void Job26_LibraryLoadsAndServesPrefabs()
+    public void LibraryLoadsAndServesPrefabs()
     {
         var s = new InventoryScene();
         GridInventoryItem ghost = Prefab("Ghost", 1, 1, 1);
@@ -91,9 +91,9 @@ public class InventoryTests : SceneTest
         Assert.Equal(new HashSet<GridInventoryItem> { s.Box, s.Bar, s.Helmet, ghost }, drawn);
     }
 
-    // Job 27: dropping a tagged item on its slot equips it; an item without the tag goes back to its cell.
+    // Dropping a tagged item on its slot equips it; an item without the tag goes back to its cell.
     [Fact]
-    public void Job27_DropOnASlotEquips()
+    public void DropOnASlotEquips()
     {
         var s = new InventoryScene();
         s.Start();
@@ -110,10 +110,10 @@ public class InventoryTests : SceneTest
         NoErrors();
     }
 
-    // Job 28: a click on an item opens the options panel; GridInventoryDemo02 splits a stack of 5
+    // A click on an item opens the options panel; GridInventoryDemo02 splits a stack of 5
     // through the amount selector and drops a single item at once.
     [Fact]
-    public void Job28_Demo02SplitsAndDropsThroughTheOptions()
+    public void Demo02SplitsAndDropsThroughTheOptions()
     {
         var s = new InventoryScene();
         GameScene.Set(s.Inventory, "_allowItemOptions", true);
@@ -142,9 +142,9 @@ public class InventoryTests : SceneTest
         NoErrors();
     }
 
-    // Job 29: GridInventoryDemo01 and GridInventoryDemo03 each fill the inventory at start.
+    // GridInventoryDemo01 and GridInventoryDemo03 each fill the inventory at start.
     [Fact]
-    public void Job29_DemosFillTheInventoryAtStart()
+    public void DemosFillTheInventoryAtStart()
     {
         var s = new InventoryScene();
         foreach (MonoBehaviour demo in new MonoBehaviour[] { s.Add<GridInventoryDemo01>("Demo01"), s.Add<GridInventoryDemo03>("Demo03") })
@@ -172,10 +172,10 @@ public class InventoryTests : SceneTest
         return (camera, body);
     }
 
-    // Job 30: the character walks forward relative to the camera, also after the camera orbits, and
+    // The character walks forward relative to the camera, also after the camera orbits, and
     // jumps and lands back on the floor.
     [Fact]
-    public void Job30_ThirdPersonWalksOrbitsAndJumps()
+    public void ThirdPersonWalksOrbitsAndJumps()
     {
         var (camera, body) = ThirdPersonScene();
         Host.Run(0.2f);
@@ -206,7 +206,7 @@ public class InventoryTests : SceneTest
         NoErrors();
     }
 
-    /* The rules the jobs rest on */
+    /* The rules its calls rest on */
 
     // A 6-column, 62-slot grid is 6 by 11: the last row has two cells, its four blank ones take nothing.
     [Fact]
