@@ -71,7 +71,7 @@ namespace GarsaLin.GridInventorySystem
         {
             get
             {
-                if (_rotation != 0) return _height;
+                if (_rotation != Rotation.Normal) return _height;
                 return _width;
             }
         }
@@ -79,7 +79,7 @@ namespace GarsaLin.GridInventorySystem
         {
             get
             {
-                if (_rotation != 0) return _width;
+                if (_rotation != Rotation.Normal) return _width;
                 return _height;
             }
         }
