@@ -35,7 +35,7 @@ public class ControlPlayerManager : MonoBehaviour
         }
     }
     /// <summary>
-    /// Above 260 BPM the player dies and end panel 3 is shown.
+    /// Above 260 BPM the player dies and the end panel opens, fading to black after 3 seconds.
     /// </summary>
     public int HeartBeat { get => _HeartBeat; set { _HeartBeat = value; UIManager.Instance.HeartText.text = _HeartBeat.ToString()+"BPM";if (_HeartBeat>260) {GameManager.Instance.Player.IsDead = true; UIManager.Instance.ShowEndPanel(3); } } }
     /// <summary>
