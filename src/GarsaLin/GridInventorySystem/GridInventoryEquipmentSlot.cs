@@ -174,7 +174,7 @@ namespace GarsaLin.GridInventorySystem
             // therefore accepts nothing.
             if(item != null && _tags != null && item.tags != null && _tags.Length > 0 && item.tags.Length > 0)
             {
-                int capability = 0;
+                int matchedTags = 0;
                 for (int j = 0; j < _tags.Length; j++)
                 {
                     for (int i = 0; i < item.tags.Length; i++)
@@ -182,7 +182,7 @@ namespace GarsaLin.GridInventorySystem
                         // Tags are compared without regard to case. "Helmet" matches "helmet".
                         if (_tags[j].ToLower() == item.tags[i].ToLower())
                         {
-                            capability++;
+                            matchedTags++;
                             // The break counts each slot tag at most once, even when the item
                             // carries that tag twice. This keeps the count from passing
                             // _tags.Length.
@@ -193,7 +193,7 @@ namespace GarsaLin.GridInventorySystem
                 // Every slot tag must be matched, while the item may carry extra tags. For
                 // example, slot {Armor, Head} accepts an item tagged {head, armor, rare} but
                 // refuses one tagged {head}.
-                if (capability == _tags.Length)
+                if (matchedTags == _tags.Length)
                 {
                     return true;
                 }
